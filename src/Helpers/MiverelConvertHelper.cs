@@ -1,6 +1,6 @@
 using StarStack.Utils;
 using Miverel.PowershellClient.Types;
-using swx.swapi;
+using static swx.swapi;
 using ImgDevice = swx.swapi.ImgDevice;
 
 namespace Miverel.PowershellClient.Helpers

@@ -1,0 +1,11 @@
+namespace StarStack.Utils
+{
+    /// <summary>
+    /// Synchronization states, numbered as the node SDK's HA sync status.
+    /// </summary>
+    public enum TaskStatusEnum
+    {
+        Synchronizing = 2,
+        WaitingForSynchronization = 3
+    }
+}
