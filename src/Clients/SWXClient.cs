@@ -798,7 +798,7 @@ namespace Miverel.PowershellClient.Clients
                         typeStrategy = TypeSyncStrategy.FULL_SYNC, // FULL_SYNC, FAST_CHANGE_TRACKING
                         pathDir = "" // by default. used while syncJournalMode = HDD
                     },
-                firstHAPartner: null,
+                firstHAPartner: haPartnerParams,
                 syncType: HaSyncType.SYNC_TYPE_REGULAR,
                 poolName: null,
                 progressReport: null );
