@@ -47,4 +47,19 @@ public class LicenseTests : StandInNodes
         Assert.Equal(6, Client.GetLicenseFileInfo(WriteFile("typed.txt", "org=Example Org", "LicenseType=6")).LicenseType);
         Assert.Null(Client.GetLicenseFileInfo(WriteFile("untyped.txt", "org=Example Org")));
     }
+
+    [Fact]
+    public void GeneralLicenseType_FollowsTheInstalledLicence()
+    {
+        var node = Declare(1)[0];
+        GeneralLicenseType General() => Client.GetStorageNodeLicenceInfo(null, Auth, node).GeneralLicenseType;
+
+        Assert.Equal(GeneralLicenseType.Unlicensed, General());
+        Client.SetLicense(null, Auth, node, WriteFile("paid.txt", "id=1", "LicenseType=6"));
+        Assert.Equal(GeneralLicenseType.Paid, General());
+        Client.SetLicense(null, Auth, node, WriteFile("trial.txt", "id=2", "LicenseType=6", "expDate=2022-06-22 20:00:00"));
+        Assert.Equal(GeneralLicenseType.Trial, General());
+        Client.RemoveLicense(null, Auth, node);
+        Assert.Equal(GeneralLicenseType.Unlicensed, General());
+    }
 }

@@ -37,14 +37,18 @@ namespace Miverel.PowershellClient.Types
         private GeneralLicenseType _generalLicenseType;
 
         /// <summary>
-        /// This getter does not read the value stored by LicenseType. An expiration date always
-        /// means Trial, whatever LicenseType holds. Without one, LicenseFree alone chooses between
-        /// Free and Paid, so Unlicensed is never returned here.
+        /// Unlicensed when LicenseType stored it (no licence installed). Otherwise an expiration
+        /// date always means Trial, whatever LicenseType holds. Without one, LicenseFree alone
+        /// chooses between Free and Paid.
         /// </summary>
         public GeneralLicenseType GeneralLicenseType
         {
             get
             {
+                if (_generalLicenseType == GeneralLicenseType.Unlicensed)
+                {
+                    return GeneralLicenseType.Unlicensed;
+                }
                 if (ExpirationDate.HasValue)
                 {
                     return GeneralLicenseType.Trial;
