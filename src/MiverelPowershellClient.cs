@@ -12,13 +12,16 @@ namespace Miverel.PowershellClient;
 /// </summary>
 public class MiverelPowershellClient : IMiverelPowershellClient
 {
+  /// <summary>
+  /// Forwards to an SWXClient, which keeps no state between calls.
+  /// </summary>
   public MiverelPowershellClient()
   {
+    _client = new SWXClient(_logger);
   }
 
   /// <summary>
-  /// The injected client is replaced by a new SWXClient in every method that assigns _client, so it
-  /// is never used there.
+  /// Forwards every call to the given client.
   /// </summary>
   public MiverelPowershellClient(IMiverelClientOperations client)
   {
@@ -28,17 +31,12 @@ public class MiverelPowershellClient : IMiverelPowershellClient
   public string GetTargets(HostId hostId, AuthenticationSettings authSettings,
     IEnumerable<MiverelStorageNode> storageNodes)
   {
-    // A fresh client per call; the previous one held in _client is discarded.
-    _client = new SWXClient(_logger);
-
     return _client.GetTargets(hostId, authSettings, storageNodes);
   }
 
   public MiverelStorageInfo GetStorageInfo(HostId hostId, AuthenticationSettings authSettings,
     IEnumerable<MiverelStorageNode> storageNodes)
   {
-    _client = new SWXClient(_logger);
-
     return _client.GetStorageInfo(hostId, authSettings, storageNodes);
   }
 
@@ -47,83 +45,66 @@ public class MiverelPowershellClient : IMiverelPowershellClient
   {
     // The only method that logs before forwarding.
     _logger.Debug("Get storage node license info...");
-    _client = new SWXClient(_logger);
-
     return _client.GetStorageNodeLicenceInfo(hostId, authSettings, storageNode);
   }
 
   public string ExtendSizeDisk(HostId hostId, AuthenticationSettings authSettings, decimal newDiskSize,
     MiverelDeviceIdentity deviceIdentity, MiverelStorageNode storageNode)
   {
-    _client = new SWXClient(_logger);
-
     return _client.ExtendSizeDisk(hostId, authSettings, newDiskSize, deviceIdentity, storageNode);
   }
 
   public string ShrinkSizeDisk(HostId hostId, AuthenticationSettings authSettings, decimal newDiskSize,
     MiverelDeviceIdentity deviceIdentity, MiverelStorageNode storageNode)
   {
-    _client = new SWXClient(_logger);
-
     return _client.ShrinkSizeDisk(hostId, authSettings, newDiskSize, deviceIdentity, storageNode);
   }
 
     public bool RemoveStorage(HostId hostId, AuthenticationSettings authSettings,
         IEnumerable<MiverelStorageNode> storageNodes, string targetAlias, bool completely = false)
     {
-        _client = new SWXClient(_logger);
-
         return _client.RemoveStorage(hostId, authSettings, storageNodes, targetAlias, completely);
     }
 
     public MiverelDeviceInfo AddDiskDevice(HostId hostId, AuthenticationSettings authSettings, string diskName, string path,
       decimal diskSizeBytes, IEnumerable<MiverelStorageNodeParam> targetStorageNodes, string cacheMode, decimal cahceSizeMb)
     {
-        _client = new SWXClient(_logger);
-
         return _client.AddDiskDevice(hostId, authSettings, diskName, path, diskSizeBytes, targetStorageNodes, cacheMode, cahceSizeMb);
     }
 
   public string GetMiverelNodesFreeSpace(HostId hostId, AuthenticationSettings authSettings,
     IEnumerable<MiverelStorageNode> storageNodes)
   {
-    _client = new SWXClient(_logger);
-
     return _client.GetMiverelNodesFreeSpace(hostId, authSettings, storageNodes);
   }
 
   public string GetMiverelNodeFreeSpace(HostId hostId, AuthenticationSettings authSettings,
     MiverelStorageNode storageNode)
   {
-    _client = new SWXClient(_logger);
-
     return _client.GetMiverelNodeFreeSpace(hostId, authSettings, storageNode);
   }
 
   public string GetMiverelNodeInterfaces(HostId hostId, AuthenticationSettings authSettings,
     MiverelStorageNode storageNode)
   {
-    _client = new SWXClient(_logger);
-
     return _client.GetMiverelNodeInterfaces(hostId, authSettings, storageNode);
   }
 
   public string GetStorageNodeIpAliases(HostId hostId, AuthenticationSettings authSettings,
     MiverelStorageNode storageNode)
   {
-    // These calls build a client without storing it, leaving _client unchanged.
-    return ((IMiverelClientOperations)new SWXClient(_logger)).GetStorageNodeIpAliases(hostId, authSettings, storageNode);
+    return _client.GetStorageNodeIpAliases(hostId, authSettings, storageNode);
   }
 
   public bool SetLicense(HostId hostId, AuthenticationSettings authSettings, MiverelStorageNode storageNode,
     string filePath)
   {
-    return ((IMiverelClientOperations)new SWXClient(_logger)).SetLicense(hostId, authSettings, storageNode, filePath);
+    return _client.SetLicense(hostId, authSettings, storageNode, filePath);
   }
 
   public bool RemoveLicense(HostId hostId, AuthenticationSettings authSettings, MiverelStorageNode storageNode)
   {
-    return ((IMiverelClientOperations)new SWXClient(_logger)).RemoveLicense(hostId, authSettings, storageNode);
+    return _client.RemoveLicense(hostId, authSettings, storageNode);
   }
 
   /// <summary>
@@ -131,13 +112,13 @@ public class MiverelPowershellClient : IMiverelPowershellClient
   /// </summary>
   public LicenseFileInfo GetLicenseFileInfo(string filePath)
   {
-    return ((IMiverelClientOperations)new SWXClient(_logger)).GetLicenseFileInfo(filePath);
+    return _client.GetLicenseFileInfo(filePath);
   }
 
   public string SetStoragePoolPath(HostId hostId, AuthenticationSettings authSettings, MiverelStorageNode storageNode,
     string path)
   {
-    return ((IMiverelClientOperations)new SWXClient(_logger)).SetStoragePoolPath(hostId, authSettings, storageNode, path);
+    return _client.SetStoragePoolPath(hostId, authSettings, storageNode, path);
   }
 
   private IMiverelClientOperations _client;
