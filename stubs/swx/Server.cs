@@ -200,6 +200,7 @@ namespace swx
                     ?? throw new IOException($"Partner '{p.addr}' could not be reached"))).ToList();
                 var size = (ulong)image.sizeHigh << 32 | image.sizeLow;
 
+                _node.Devices.Remove(image);
                 HaDevice main = null;
                 foreach (var node in nodes)
                 {
@@ -219,7 +220,6 @@ namespace swx
                         syncStatus = HaSyncStatus.HA_SYNC_STATUS_SYNCHRONIZED
                     };
                     SetSize(ha, size);
-                    node.Devices.Remove(image);
                     node.Devices.Add(ha);
                     AddTarget(node, ha.targetName, node == _node && targetAlias != null ? targetAlias : name).devices = [name];
                     main ??= ha;
