@@ -7,8 +7,6 @@ namespace Miverel.PowershellClient.Tests;
 
 public class ClientTests : StandInNodes
 {
-    private const decimal MB = 1048576;
-
     [Fact]
     public void AddDiskDevice_OnOneNode_CreatesImageFileWithTarget()
     {

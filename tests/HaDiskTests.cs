@@ -5,8 +5,6 @@ namespace Miverel.PowershellClient.Tests;
 
 public class HaDiskTests : StandInNodes
 {
-    private const decimal MB = 1048576;
-
     [Fact]
     public void AddDiskDevice_OnTwoNodes_CreatesHaDiskOnBoth_AndRemoveStorageRemovesBothCopies()
     {

@@ -10,6 +10,7 @@ namespace Miverel.PowershellClient.Tests;
 /// </summary>
 public abstract class StandInNodes : IDisposable
 {
+    protected const decimal MB = 1048576;
     private static int _lastHost;
     protected readonly DirectoryInfo Pools = Directory.CreateTempSubdirectory("miverel-tests-");
     protected readonly MiverelPowershellClient Client = new();
