@@ -806,7 +806,7 @@ namespace Miverel.PowershellClient.Clients
             _logger.Info($"Start waiting for partner node synchronization for device '{haDevice.name}'.");
 
             // This blocks until the partner wait finishes, so AddDiskDevice returns only after the
-            // partner check has passed.
+            // partner check has passed, and throws when it times out.
             var waitPartnersTask = WaitSynchronizedPartners(miverelServer, haDevice);
             waitPartnersTask.Wait();
             _logger.Info($"Waiting for partner node synchronization for device '{haDevice.name}' was completed. [Successfully: {!waitPartnersTask.IsCanceled}]");
@@ -853,7 +853,8 @@ namespace Miverel.PowershellClient.Clients
 
         private Task WaitSynchronizedPartners(Server miverelServer, Device haDevice)
         {
-            // The ten-minute token is handed to Task.Run. The loop body never checks it.
+            // The ten-minute token is handed to Task.Run and to the delay, so a partner that never
+            // synchronizes cancels the wait and Wait throws.
             var cts = new System.Threading.CancellationTokenSource(TimeSpan.FromMinutes(10));
             var waitPartnersTask = Task.Run(async () =>
             {
@@ -864,7 +865,7 @@ namespace Miverel.PowershellClient.Clients
 
                     parthetsSyncSuccess = haPartners.All(p => p.syncStatus == HaSyncStatus.HA_SYNC_STATUS_SYNCHRONIZED);
 
-                    await Task.Delay(1000);
+                    await Task.Delay(1000, cts.Token);
 
                 } while (!parthetsSyncSuccess);
                 return;
