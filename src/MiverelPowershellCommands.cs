@@ -294,7 +294,7 @@ catch
 {$errorMessage+=""`tException: $($_.Exception.Message)""
 if($MiveRelServer.Connected -eq $true){
 $MiveRelServer.Disconnect()}
-}}  
+}
 }
 $commandResult = $nodes | ConvertTo-Json";
         }

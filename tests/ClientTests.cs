@@ -145,12 +145,17 @@ public class ClientTests : StandInNodes
     }
 
     [Fact]
-    public void CommandTemplates_ReturnTheirText()
+    public void CommandTemplates_ReturnTheirText_WithBalancedBraces()
     {
         var templates = typeof(MiverelPowershellCommands).GetMethods(System.Reflection.BindingFlags.Public | System.Reflection.BindingFlags.Static);
 
         Assert.Equal(12, templates.Length);
         foreach (var template in templates)
-            Assert.False(string.IsNullOrWhiteSpace((string)template.Invoke(null, null)));
+        {
+            var text = (string)template.Invoke(null, null);
+            Assert.False(string.IsNullOrWhiteSpace(text));
+            text = System.Text.RegularExpressions.Regex.Replace(text, "'[^'\n]*'", "");
+            Assert.True(text.Count(c => c == '{') == text.Count(c => c == '}'), template.Name);
+        }
     }
 }
