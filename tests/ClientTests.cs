@@ -80,15 +80,17 @@ public class ClientTests : StandInNodes
     [Fact]
     public void RemoveStorage_RemovesTargetAndDevice_AndAnUnknownAliasGivesFalse()
     {
-        var nodes = Declare(1);
-        Client.AddDiskDevice(null, Auth, "disk1", "", 8 * MB, nodes, "WB", 0);
+        var nodes = Declare(2);
+        Client.AddDiskDevice(null, Auth, "disk1", "", 8 * MB, nodes.Take(1), "WB", 0);
+        Client.AddDiskDevice(null, Auth, "DISK1", "", 8 * MB, nodes.Skip(1), "WB", 0);
         var image = Path.Combine(Pools.FullName, nodes[0].Ip, "disk1.img");
 
         Assert.False(Client.RemoveStorage(null, Auth, nodes, "disk9"));
         Assert.True(File.Exists(image));
         Assert.True(Client.RemoveStorage(null, Auth, nodes, "disk1", true));
 
-        Assert.Equal("[]", Client.GetTargets(null, Auth, nodes));
+        var left = JsonConvert.DeserializeObject<List<MiverelTarget>>(Client.GetTargets(null, Auth, nodes));
+        Assert.Equal("DISK1", Assert.Single(left).Alias);
         Assert.False(File.Exists(image));
     }
 

@@ -200,7 +200,7 @@ namespace Miverel.PowershellClient.Clients
                     // Every target with a matching alias is removed, on the node its NodeId names.
                     // If that node is not in the given list, the method returns false, even if
                     // earlier matches were already removed.
-                    if (target.Alias.Equals(targetAlias, StringComparison.CurrentCultureIgnoreCase))
+                    if (target.Alias.Equals(targetAlias))
                     {
                         var device = target.Device;
                         var node = storageNodes.FirstOrDefault(s => s.Id.Equals(target.NodeId));
