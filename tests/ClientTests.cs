@@ -47,6 +47,7 @@ public class ClientTests : StandInNodes
             Assert.Equal(8 * MB, target.Device.Size);
             Assert.Equal(MiverelConstants.MiverelDeviceTypeImageFile, target.Device.DeviceType);
             Assert.Equal(1, target.Device.ReplicationFactor);
+            Assert.Equal("NONE", target.Device.CacheMode);
         }
     }
 

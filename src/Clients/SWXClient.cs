@@ -886,13 +886,13 @@ namespace Miverel.PowershellClient.Clients
 
         private CacheMode ConvertCacheMode(string cacheMode)
         {
-            // An unknown cache mode is logged as a warning and falls back to the same value as
-            // "NONE".
+            // An unknown cache mode is logged as a warning and falls back to battery-backed
+            // write-back.
             switch (cacheMode)
             {
                 // enum MiveRel32_Device->cacheMode
                 case "NONE":
-                    return CacheMode.BATTERY_BACKED_WRITE_BACK;
+                    return CacheMode.NONE;
                 case "WB":
                     return CacheMode.WRITE_BACK;
                 case "WT":

@@ -9,7 +9,7 @@ namespace swx
 
         public enum SectorSize { _512 = 512 }
 
-        public enum CacheMode { BATTERY_BACKED_WRITE_BACK, WRITE_BACK, READ_CACHE }
+        public enum CacheMode { NONE, BATTERY_BACKED_WRITE_BACK, WRITE_BACK, READ_CACHE }
 
         public enum HaNodeType { HA_STORAGE_NODE }
 
