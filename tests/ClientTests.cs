@@ -48,6 +48,7 @@ public class ClientTests : StandInNodes
             Assert.Equal(MiverelConstants.MiverelDeviceTypeImageFile, target.Device.DeviceType);
             Assert.Equal(1, target.Device.ReplicationFactor);
             Assert.Equal("NONE", target.Device.CacheMode);
+            Assert.Equal((int)StarStack.Utils.TaskStatusEnum.Synchronized, target.Device.SyncStatus);
         }
     }
 

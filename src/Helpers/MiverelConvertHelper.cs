@@ -36,7 +36,7 @@ namespace Miverel.PowershellClient.Helpers
                     OwnerStorageId = node.Id,
                     SerialId = img.serialId,
                     WaitAutosynch = 0,
-                    SyncStatus = (int)TaskStatusEnum.Synchronizing
+                    SyncStatus = (int)TaskStatusEnum.Synchronized
                 };
             }
             else

@@ -5,6 +5,7 @@ namespace StarStack.Utils
     /// </summary>
     public enum TaskStatusEnum
     {
+        Synchronized = 1,
         Synchronizing = 2,
         WaitingForSynchronization = 3
     }
