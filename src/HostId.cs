@@ -49,7 +49,8 @@ namespace Miverel.PowershellClient
         }
 
         /// <summary>
-        /// Only Ip decides equality, so two hosts differing in port or name are equal.
+        /// Only Ip decides equality, so two hosts differing in port or name are equal, and so are
+        /// two hosts without an address.
         /// </summary>
         public override bool Equals(object obj)
         {
@@ -58,15 +59,15 @@ namespace Miverel.PowershellClient
                 return false;
             }
 
-            return second.Ip.Equals(Ip);
+            return object.Equals(second.Ip, Ip);
         }
 
         /// <summary>
-        /// Name is multiplied in on both branches, so a null Name throws here.
+        /// Hashes Ip alone, as Equals compares it alone.
         /// </summary>
         public override int GetHashCode()
         {
-            return (Ip == null ? Port.GetHashCode() * Name.GetHashCode() : Ip.GetHashCode() * Port.GetHashCode() * Name.GetHashCode());
+            return Ip?.GetHashCode() ?? 0;
         }
     }
 }
