@@ -153,14 +153,15 @@ namespace Miverel.PowershellClient
                 $commandResult = GetStorageInfo $MiveRelNodes | ConvertTo-Json -depth 5");
 
         /// <summary>
-        /// Only the first node is used; the connection is not closed after reading.
+        /// Only the first node is used; the connection is closed after reading.
         /// </summary>
         public static string GetLicenseInfo() =>
             string.Format(@"
 $MiveRelNode = ([$MiverelNodesParams$])[0]
 $server = New-SWServer -host $MiveRelNode[0] -port $MiveRelNode[1] -user $MiveRelNode[2] -password $MiveRelNode[3]
 $server.Connect()
-$commandResult = $server.LicenseInfo | ConvertTo-Json");
+$commandResult = $server.LicenseInfo | ConvertTo-Json
+$server.Disconnect()");
 
         /// <summary>
         /// Waits up to about 15 seconds for the helper script to appear before dot-sourcing it.
@@ -330,7 +331,7 @@ $MiveRelNode = ([$MiverelNodesParams$])[0]
             $pool = $volume | select-object -Property @{ Name = ""Size""; Expression = {$_.Capacity} }, @{ Name = ""SizeRemaining""; Expression = {$_.FreeSpace} }
             $pool | Add-Member StoragePoolPath $MiveRelServer.StoragePools[0].Path
 
-            $availableCacheSize = (Get-WmiObject Win32_OperatingSystem).FreePhysicalMemory * 1024
+            $availableCacheSize = (Get-WmiObject Win32_OperatingSystem).FreePhysicalMemory / 1024
 
             $node = new-object -TypeName psobject -Property @{
                 #'NodeName' = $env:computername;                

@@ -22,10 +22,11 @@ namespace Miverel.PowershellClient.Exceptions
         }
 
         /// <summary>
-        /// This serialization constructor does not call the base serialization constructor, so
-        /// message and inner exception are not restored from info.
+        /// Restores message and inner exception from info through the base serialization
+        /// constructor.
         /// </summary>
         protected PowerShellClientExceptionBase(SerializationInfo info, StreamingContext context)
+            : base(info, context)
         {
         }
     }
