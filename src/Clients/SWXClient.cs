@@ -560,11 +560,11 @@ namespace Miverel.PowershellClient.Clients
                                 {
                                     // A target counts as having sessions when the server reports
                                     // at least one session for it.
-                                    var rcta = server.GetTargetSessions(target.name);
-                                    MiverelTarget swTarget =
-                                        MiverelConvertHelper.GetMiverelTarget(target, devices, storageNode, rcta.Length > 0);
-                                    if (swTarget != null)
-                                        targets.Add(swTarget);
+                                    var targetSessions = server.GetTargetSessions(target.name);
+                                    MiverelTarget miverelTarget =
+                                        MiverelConvertHelper.GetMiverelTarget(target, devices, storageNode, targetSessions.Length > 0);
+                                    if (miverelTarget != null)
+                                        targets.Add(miverelTarget);
                                 }
                             }
 
@@ -703,10 +703,10 @@ namespace Miverel.PowershellClient.Clients
             }
         }
 
-        private MiverelDeviceInfo CreateSimpleDisk(Server miverelServer, string diskName, string path, decimal diskSizeBytes, MiverelStorageNodeParam storageNode, string cacheMode, decimal cahceSize)
+        private MiverelDeviceInfo CreateSimpleDisk(Server miverelServer, string diskName, string path, decimal diskSizeBytes, MiverelStorageNodeParam storageNode, string cacheMode, decimal cacheSizeBytes)
         {
             var swxCacheMode = ConvertCacheMode(cacheMode);
-            Device device = miverelServer.CreateImageFileDevice((ulong)diskSizeBytes, diskName, path, SectorSize._512, swxCacheMode, (ulong)cahceSize);
+            Device device = miverelServer.CreateImageFileDevice((ulong)diskSizeBytes, diskName, path, SectorSize._512, swxCacheMode, (ulong)cacheSizeBytes);
 
             Target target = miverelServer.CreateTarget(diskName);
 
@@ -736,7 +736,7 @@ namespace Miverel.PowershellClient.Clients
             return miveRelDeviceInfo;
         }
 
-        private MiverelDeviceInfo CreateHaDisk(Server miverelServer, string diskName, string path, decimal diskSizeBytes, MiverelStorageNodeParam mainNode, MiverelStorageNodeParam[] partnersNodes, string cacheMode, decimal cahceSize)
+        private MiverelDeviceInfo CreateHaDisk(Server miverelServer, string diskName, string path, decimal diskSizeBytes, MiverelStorageNodeParam mainNode, MiverelStorageNodeParam[] partnersNodes, string cacheMode, decimal cacheSizeBytes)
         {
             var storagePoolPath = miverelServer.StoragePool;
 
@@ -752,16 +752,16 @@ namespace Miverel.PowershellClient.Clients
             string channels = $"{syncIp}:heartbeat:3260:1," +
                               $"{haSyncIp}:sync:3260:1";
 
-            Device device = miverelServer.CreateImageFileDevice((ulong)diskSizeBytes, diskName, path, SectorSize._512, swxCacheMode, (ulong)cahceSize);
+            Device device = miverelServer.CreateImageFileDevice((ulong)diskSizeBytes, diskName, path, SectorSize._512, swxCacheMode, (ulong)cacheSizeBytes);
 
-            int nodesCount = partnersNodes.Length;
-            HaPartnerParams[] haPartnerParams = new HaPartnerParams[nodesCount];
+            int partnersCount = partnersNodes.Length;
+            HaPartnerParams[] haPartnerParams = new HaPartnerParams[partnersCount];
             // Each partner's interface IPs are stored by index next to haPartnerParams. The
             // connection configs built after synchronization then use the same values and the same
             // partner order.
-            var partnersSyncData = new(MiverelStorageNodeParam node, string heartbeatIp, string syncIp)[nodesCount];
+            var partnersSyncData = new(MiverelStorageNodeParam node, string heartbeatIp, string syncIp)[partnersCount];
 
-            for (int i = 0; i < nodesCount; i++)
+            for (int i = 0; i < partnersCount; i++)
             {
                 var partnerNode = partnersNodes[i];
                 string heartbeatIp = partnerNode.SyncInterfaces.FirstOrDefault(p => p.Type == SyncInterfaceType.HEARTBEAT)?.Ip;
@@ -825,16 +825,16 @@ namespace Miverel.PowershellClient.Clients
             // Each partner is queried over its own connection, after synchronization has been
             // waited for. The resulting configs follow the partner order, and the main node's
             // config stays first in the list.
-            foreach (var (node, heartbeatIp, syncAIp) in partnersSyncData)
+            foreach (var (node, heartbeatIp, _) in partnersSyncData)
             {
                 // we don't know targetName from HA device configuration, so have to retrieve it
-                var rTarget = ExecuteMiverelCommand(node, (server) => GetTarget(server, haDevice.name));
+                var partnerTarget = ExecuteMiverelCommand(node, (server) => GetTarget(server, haDevice.name));
 
                 // Partner entries carry no iSCSI interface. Only the main node's config fills
                 // IscsiInterface.
                 listMiverelDeviceConnectionConfigs.Add(new MiverelDeviceConnectionConfig()
                 {
-                    TargetIQN = rTarget.name,
+                    TargetIQN = partnerTarget.name,
                     HeartbeatInterface = string.IsNullOrEmpty(heartbeatIp) ? new string[0] : new string[] { heartbeatIp },
                     IscsiInterface = new string[0]
                 });
@@ -858,16 +858,16 @@ namespace Miverel.PowershellClient.Clients
             var cts = new System.Threading.CancellationTokenSource(TimeSpan.FromMinutes(10));
             var waitPartnersTask = Task.Run(async () =>
             {
-                bool parthetsSyncSuccess = false;
+                bool partnersSynchronized = false;
                 do
                 {
                     var haPartners = miverelServer.GetHaPartners(haDevice.name);
 
-                    parthetsSyncSuccess = haPartners.All(p => p.syncStatus == HaSyncStatus.HA_SYNC_STATUS_SYNCHRONIZED);
+                    partnersSynchronized = haPartners.All(p => p.syncStatus == HaSyncStatus.HA_SYNC_STATUS_SYNCHRONIZED);
 
                     await Task.Delay(1000, cts.Token);
 
-                } while (!parthetsSyncSuccess);
+                } while (!partnersSynchronized);
                 return;
             }, cts.Token);
             return waitPartnersTask;
