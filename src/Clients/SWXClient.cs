@@ -270,7 +270,7 @@ namespace Miverel.PowershellClient.Clients
         public MiverelDeviceInfo AddDiskDevice(HostId hostId, AuthenticationSettings authSettings, string diskName, string path, decimal diskSizeBytes, IEnumerable<MiverelStorageNodeParam> targetStorageNodes, string cacheMode, decimal cacheSizeMb)
         {
             // Converts MB to bytes. For example, 128 MB gives 134217728 bytes.
-            var cacheSizeBytes = (decimal)(cacheSizeMb * 1024 * 1024);
+            var cacheSizeBytes = cacheSizeMb * BytesInMb;
             _logger.Debug($"Add device disk {diskName}...");
 
             var nodesCount = targetStorageNodes.Count();
@@ -654,7 +654,7 @@ namespace Miverel.PowershellClient.Clients
         {
             try
             {
-                return new Server($"{ip}{(port == 0 ? "" : $":{port}")}", login, password);
+                return new Server($"{ip}{(port == HostId.UndefinedPortNumber ? "" : $":{port}")}", login, password);
             }
             catch (Exception ex)
             {
