@@ -431,9 +431,7 @@ namespace Miverel.PowershellClient.Clients
             _logger.Debug("Verify license file '" + filePath + "'");
             try
             {
-                bool provideChecksum = true;
-                swapi.LicenseFileInfo fileInfo;
-                swapi.ReadLicenseFile(filePath, provideChecksum, out fileInfo);
+                swapi.ReadLicenseFile(filePath, provideChecksum: true, out swapi.LicenseFileInfo fileInfo);
                 LogResults("success", start, "GetLicenseFileInfo");
 
                 // Returns null, after logging, when the file has no LicenseType flag. Read errors
@@ -725,15 +723,13 @@ namespace Miverel.PowershellClient.Clients
                 }
             };
 
-            var miveRelDeviceInfo = new MiverelDeviceInfo()
+            return new MiverelDeviceInfo()
             {
                 DeviceName = device.name,
                 DeviceSerial = device.serialId,
                 DeviceSize = diskSizeBytes,
                 DevicesConnectionConfig = listMiverelDeviceConnectionConfigs
             };
-
-            return miveRelDeviceInfo;
         }
 
         private MiverelDeviceInfo CreateHaDisk(Server miverelServer, string diskName, string path, decimal diskSizeBytes, MiverelStorageNodeParam mainNode, MiverelStorageNodeParam[] partnersNodes, string cacheMode, decimal cacheSizeBytes)
@@ -840,15 +836,13 @@ namespace Miverel.PowershellClient.Clients
                 });
             }
 
-            var miveRelDeviceInfo = new MiverelDeviceInfo()
+            return new MiverelDeviceInfo()
             {
                 DeviceName = haDevice.name,
                 DeviceSerial = haDevice.serialId,
                 DeviceSize = diskSizeBytes,
                 DevicesConnectionConfig = listMiverelDeviceConnectionConfigs
             };
-
-            return miveRelDeviceInfo;
         }
 
         private Task WaitSynchronizedPartners(Server miverelServer, Device haDevice)
@@ -856,7 +850,7 @@ namespace Miverel.PowershellClient.Clients
             // The ten-minute token is handed to Task.Run and to the delay, so a partner that never
             // synchronizes cancels the wait and Wait throws.
             var cts = new System.Threading.CancellationTokenSource(TimeSpan.FromMinutes(10));
-            var waitPartnersTask = Task.Run(async () =>
+            return Task.Run(async () =>
             {
                 bool partnersSynchronized = false;
                 do
@@ -868,20 +862,17 @@ namespace Miverel.PowershellClient.Clients
                     await Task.Delay(1000, cts.Token);
 
                 } while (!partnersSynchronized);
-                return;
             }, cts.Token);
-            return waitPartnersTask;
         }
 
         private IEnumerable<MiverelStorageNodeParam> OrderNodesByPriority(IEnumerable<MiverelStorageNodeParam> storageNodes)
         {
-            return storageNodes.OrderBy(p => p.Priority).Select(p => p);
+            return storageNodes.OrderBy(p => p.Priority);
         }
 
         private Target GetTarget(Server miverelServer, string deviceName)
         {
-            var result = miverelServer.Targets.FirstOrDefault(p => p.devices.Any(name => name == deviceName));
-            return result;
+            return miverelServer.Targets.FirstOrDefault(p => p.devices.Any(name => name == deviceName));
         }
 
         private CacheMode ConvertCacheMode(string cacheMode)

@@ -1,7 +1,6 @@
 using StarStack.Utils;
 using Miverel.PowershellClient.Types;
 using static swx.swapi;
-using ImgDevice = swx.swapi.ImgDevice;
 
 namespace Miverel.PowershellClient.Helpers
 {
