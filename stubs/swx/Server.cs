@@ -35,7 +35,7 @@ namespace swx
         {
             lock (Nodes)
             {
-                if (!Nodes.TryGetValue(address.Split(':')[0], out _node))
+                if (!Nodes.TryGetValue(HostOf(address), out _node))
                     throw new IOException($"Connection to '{address}' could not be established");
                 if (_node.Login != login || _node.Password != password)
                     throw new UnauthorizedAccessException("Command rejected by the server: wrong login or password");
@@ -196,7 +196,7 @@ namespace swx
                 var image = FindDevice(_node, name) as ImgDevice
                     ?? throw new InvalidOperationException($"Device '{name}' is not an image file device");
                 var nodes = new[] { _node }.Concat((firstHAPartner ?? []).Select(p =>
-                    Nodes.GetValueOrDefault(p.addr.Split(':')[0])
+                    Nodes.GetValueOrDefault(HostOf(p.addr))
                     ?? throw new IOException($"Partner '{p.addr}' could not be reached"))).ToList();
                 var size = (ulong)image.sizeHigh << 32 | image.sizeLow;
 
@@ -272,6 +272,8 @@ namespace swx
         {
             lock (Nodes) _node.License = null;
         }
+
+        private static string HostOf(string address) => address.Split(':')[0];
 
         private static string NextId(string prefix) => $"{prefix}{Interlocked.Increment(ref _lastId):D8}";
 
