@@ -1,6 +1,5 @@
 using System.Security.Authentication;
 using Miverel.PowershellClient.Types;
-using Newtonsoft.Json;
 using Newtonsoft.Json.Linq;
 
 namespace Miverel.PowershellClient.Tests;
@@ -36,7 +35,7 @@ public class ClientTests : StandInNodes
         var nodes = Declare(2);
         var disk = Client.AddDiskDevice(null, Auth, "disk1", "", 8 * MB, nodes.Take(1), "NONE", 0);
 
-        var targets = JsonConvert.DeserializeObject<List<MiverelTarget>>(Client.GetTargets(null, Auth, nodes));
+        var targets = Targets(nodes);
         var info = Client.GetStorageInfo(null, Auth, nodes);
 
         foreach (var target in new[] { Assert.Single(targets), Assert.Single(info.Targets) })
@@ -59,7 +58,7 @@ public class ClientTests : StandInNodes
         Client.AddDiskDevice(null, Auth, "disk2", "", 8 * MB, nodes.Skip(1), "WB", 0);
         nodes[0].Ip = "127.255.255.254";
 
-        var targets = JsonConvert.DeserializeObject<List<MiverelTarget>>(Client.GetTargets(null, Auth, nodes));
+        var targets = Targets(nodes);
 
         Assert.Equal("disk2", Assert.Single(targets).Alias);
     }
@@ -70,7 +69,7 @@ public class ClientTests : StandInNodes
         var node = Declare(1)[0];
         var disk = Client.AddDiskDevice(null, Auth, "disk1", "", 8 * MB, new[] { node }, "WB", 0);
         var identity = new MiverelDeviceIdentity(disk.DeviceName, disk.DeviceSerial);
-        decimal Size() => JsonConvert.DeserializeObject<List<MiverelTarget>>(Client.GetTargets(null, Auth, new[] { node }))[0].Device.Size;
+        decimal Size() => Targets(new[] { node })[0].Device.Size;
 
         Assert.Equal("success", Client.ExtendSizeDisk(null, Auth, 6 * 1024 * MB, identity, node));
         Assert.Equal(6 * 1024 * MB, Size());
@@ -91,7 +90,7 @@ public class ClientTests : StandInNodes
         Assert.True(File.Exists(image));
         Assert.True(Client.RemoveStorage(null, Auth, nodes, "disk1", true));
 
-        var left = JsonConvert.DeserializeObject<List<MiverelTarget>>(Client.GetTargets(null, Auth, nodes));
+        var left = Targets(nodes);
         Assert.Equal("DISK1", Assert.Single(left).Alias);
         Assert.False(File.Exists(image));
     }

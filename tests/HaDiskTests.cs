@@ -1,5 +1,4 @@
 using Miverel.PowershellClient.Types;
-using Newtonsoft.Json;
 
 namespace Miverel.PowershellClient.Tests;
 
@@ -26,7 +25,7 @@ public class HaDiskTests : StandInNodes
                 Assert.Equal(new[] { nodes[0].Ip }, partner.HeartbeatInterface);
                 Assert.Empty(partner.IscsiInterface);
             });
-        var targets = JsonConvert.DeserializeObject<List<MiverelTarget>>(Client.GetTargets(null, Auth, nodes));
+        var targets = Targets(nodes);
         Assert.Equal(nodes.Select(n => n.Id).Order(), targets.Select(t => t.NodeId).Order());
         Assert.All(targets, t =>
         {

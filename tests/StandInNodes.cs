@@ -1,5 +1,6 @@
 using Miverel.PowershellClient;
 using Miverel.PowershellClient.Types;
+using Newtonsoft.Json;
 using swx;
 
 namespace Miverel.PowershellClient.Tests;
@@ -38,6 +39,12 @@ public abstract class StandInNodes : IDisposable
         }
         return nodes;
     }
+
+    /// <summary>
+    /// The targets that GetTargets reports for the nodes, read back from its JSON.
+    /// </summary>
+    protected List<MiverelTarget> Targets(IEnumerable<MiverelStorageNode> nodes) =>
+        JsonConvert.DeserializeObject<List<MiverelTarget>>(Client.GetTargets(null, Auth, nodes));
 
     protected string WriteFile(string name, params string[] lines)
     {
